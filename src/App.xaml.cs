@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace SMLogger {
+    public partial class App : Application {
+    }
+}
