@@ -251,13 +251,13 @@ namespace SMLogger
             
             for (int i = 0; i < ModBusDevicesCollection.devices.Count; i++)
             {
-                if (ModBusDevicesCollection.devices[i].connectionStatus != DeviceConnectionStatus.NotConnected)
+                if (ModBusDevicesCollection.devices[i].connectionStatus != ModBusDeviceConnectionStatuses.Disconnected)
                 {
                     flag = true;
                 }
             }
 
-            // Collection counts as running while any device is in a state other than NotConnected,
+            // Collection counts as running while any device is in a state other than Disconnected,
             // so one device still reconnecting keeps the menu in its stop state.
             this.isDataCollecting = flag;
 
@@ -471,7 +471,7 @@ namespace SMLogger
                 // The row is taken from SelectedIndex, which may differ from the row whose button
                 // was clicked if that row is not selected.
                 ModBusDevice tempDevice = ModBusDevicesCollection.devices[dgDevices.SelectedIndex];
-                if (tempDevice.connectionStatus == DeviceConnectionStatus.NotConnected)
+                if (tempDevice.connectionStatus == ModBusDeviceConnectionStatuses.Disconnected)
                 {
                     tempDevice.connect();
                     showWidgets();

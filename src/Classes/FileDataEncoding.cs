@@ -1,0 +1,4 @@
+namespace SMLogger.Classes
+{
+    public enum FileDataEncoding { UTF8, ASCII, UNICODE, WIN1251 }
+}

@@ -1,0 +1,4 @@
+namespace SMLogger.Classes
+{
+    public enum ModBusDeviceConnectionStatuses { Disconnected, Connected, AwaitReconnect }
+}

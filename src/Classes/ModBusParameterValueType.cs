@@ -1,0 +1,4 @@
+namespace SMLogger.Classes
+{
+    public enum ModBusParameterValueType { Float, Int, Long, DateTime }
+}
