@@ -372,9 +372,9 @@ namespace SMLogger.Classes
             List<int> currChunk = new List<int>();
             foreach (int addr in allAddressesToRead)
             {
-                // prevAddress 0 marks the first element; an address 0 would also pass here, and
-                // duplicate addresses start a new run because their difference is 0.
-                if(prevAddress == 0)
+                // An empty run takes the first address; duplicate addresses start a new run because
+                // their difference is 0.
+                if(currChunk.Count == 0)
                 {
                     currChunk.Add(addr);
                 }

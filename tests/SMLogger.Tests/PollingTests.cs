@@ -28,5 +28,50 @@ namespace SMLogger.Tests
             Assert.Equal(ModBusDeviceConnectionStatuses.Disconnected, device.connectionStatus);
             Assert.Equal(requestsAtStop, slave.requests.Count);
         }
+
+        [Fact]
+        public void RegisterZeroAndAFarRegisterAreReadEachInARunOfItsOwn()
+        {
+            slave.registers[1] = new Dictionary<int, int>() { [0] = 7, [5] = 8 };
+            ModBusParameter first = parameter(ModBusParameterValueType.Int, 0), far = parameter(ModBusParameterValueType.Int, 5);
+
+            Assert.True(addDevice(1, first, far).connect());
+            pump(2000, () => far.stringValue != "");
+
+            Assert.Equal(new[] { "7", "8" }, new[] { first.stringValue, far.stringValue });
+            Assert.Equal(new[] { (1, 6, 2), (1, 0, 1), (1, 5, 1) }, slave.requests.Take(3));
+        }
+
+        [Fact]
+        public void APortThatDoesNotExistDoesNotConnect()
+        {
+            ModBusDevice device = addDevice(1, parameter(ModBusParameterValueType.Int, 0));
+            device.comPortName = slave.portName + "-none";
+
+            Assert.False(device.connect());
+            Assert.Equal(new[] { "Ошибка подключения" }, log);
+            Assert.Equal(ModBusDeviceConnectionStatuses.Disconnected, device.connectionStatus);
+        }
+
+        [Fact]
+        public void DevicesOnOnePortShareOneClientThatClosesWhenBothAreDisconnected()
+        {
+            slave.registers[1] = new Dictionary<int, int>() { [0] = 11 };
+            slave.registers[2] = new Dictionary<int, int>() { [0] = 22 };
+            ModBusParameter first = parameter(ModBusParameterValueType.Int, 0), second = parameter(ModBusParameterValueType.Int, 0);
+            ModBusDevice firstDevice = addDevice(1, first), secondDevice = addDevice(2, second);
+
+            Assert.True(firstDevice.connect());
+            Assert.True(secondDevice.connect());
+            pump(2000, () => first.stringValue != "" && second.stringValue != "");
+            firstDevice.disconnect(true);
+
+            Assert.Equal(new[] { "11", "22" }, new[] { first.stringValue, second.stringValue });
+            Assert.Equal(slave.portName, Assert.Single(ModBusDevicesCollection.connections).Key);
+            Assert.False(ModBusDevicesCollection.Disconnect(slave.portName));
+            secondDevice.disconnect(true);
+            Assert.True(ModBusDevicesCollection.Disconnect(slave.portName));
+            Assert.False(ModBusDevicesCollection.connections[slave.portName].Connected);
+        }
     }
 }
