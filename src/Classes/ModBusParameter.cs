@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Security.Policy;
 using System.Xml.Serialization;
@@ -78,10 +79,9 @@ namespace SMLogger.Classes
                     string sV = stringValue;
                     if (sV == "")
                         sV = "0";
-                    // Commas are replaced by dots but parsing uses the current culture, so on
-                    // cultures with a comma separator this may throw and the unrounded text is
-                    // returned.
-                    double val = Math.Round(double.Parse((sV).Replace(",", ".")), round, MidpointRounding.AwayFromZero);
+                    // Commas are replaced by dots and parsed with the invariant culture; the
+                    // rounded value is written in the current one.
+                    double val = Math.Round(double.Parse((sV).Replace(",", "."), CultureInfo.InvariantCulture), round, MidpointRounding.AwayFromZero);
                     return val.ToString();
                 }
                 catch
