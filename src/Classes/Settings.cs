@@ -116,8 +116,8 @@ namespace SMLogger.Classes
         public event PropertyChangedEventHandler LastErrorChanged;
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
-        /// While loading, nothing is raised and nothing is saved; otherwise every change both
-        /// notifies and rewrites the file.
+        /// While loading, nothing is raised and nothing is saved; otherwise every change
+        /// notifies, and every change but LastError rewrites the file.
         /// </summary>
         void NotifyPropertyChanged([CallerMemberName] string propertyName = "")
         {
@@ -128,7 +128,9 @@ namespace SMLogger.Classes
                 if (propertyName == nameof(LastError))
                     LastErrorChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-                SaveSettings();
+                // LastError is never saved, and saving it after a failed save would fail again.
+                if (propertyName != nameof(LastError))
+                    SaveSettings();
             }
         }
 
@@ -193,8 +195,7 @@ namespace SMLogger.Classes
             }
             catch
             {
-                // Setting LastError calls NotifyPropertyChanged, which calls SaveSettings again; a
-                // persistent write failure keeps re-entering this path.
+                // Setting LastError raises its events but saves nothing.
                 LastError = "Ошибка записи файла настроек. Проверьте наличие прав доступа!";
                 return false;
             }
