@@ -79,14 +79,10 @@ namespace SMLogger {
         /// </summary>
         /// <param name="parameter">Класс параметра MODBUS</param>
         private void showContent(ModBusParameter parameter) {
-            string value = parameter.stringValue;
-            // An empty string is shown as 0 so that Double.Parse does not throw.
-            if(value == "") {
-                value = "0";
-            }
-            // Parsing uses the current culture. For example, "3.14159" with round 2 and unit "bar"
+            // The parameter rounds its own value: an empty one shows 0, and one that is no number,
+            // such as a date, shows as it is. For example, "3.14159" with round 2 and unit "bar"
             // shows "3.14 bar".
-            lblParameterValue.Content = Math.Round(Double.Parse(value), parameter.round).ToString() + " " + parameter.unit;
+            lblParameterValue.Content = parameter.stringValueRounded + " " + parameter.unit;
             lblParameterDate.Content = lastUpdateDateTime.ToString("MM.dd.yyyy HH:mm:ss.fff");
             // Any new value restores the white background, even if the device was marked
             // disconnected.

@@ -9,13 +9,14 @@ namespace SMLogger.Tests
     public class ParameterTests
     {
         [Fact]
-        public void TheRoundedValueIsRoundedInTheProgramsLanguage()
+        public void TheRoundedValueIsRoundedInTheProgramsLanguageAndADateStaysAsItIs()
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
             try
             {
                 Assert.Equal("3,14", new ModBusParameter() { round = 2, stringValue = "3,14159" }.stringValueRounded);
+                Assert.Equal("31.01.2024 12:34:56", new ModBusParameter() { stringValue = "31.01.2024 12:34:56" }.stringValueRounded);
             }
             finally
             {
