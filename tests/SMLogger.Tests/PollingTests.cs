@@ -34,9 +34,11 @@ namespace SMLogger.Tests
         {
             slave.registers[1] = new Dictionary<int, int>() { [0] = 7, [5] = 8 };
             ModBusParameter first = parameter(ModBusParameterValueType.Int, 0), far = parameter(ModBusParameterValueType.Int, 5);
+            ModBusDevice device = addDevice(1, first, far);
 
-            Assert.True(addDevice(1, first, far).connect());
+            Assert.True(device.connect());
             pump(2000, () => far.stringValue != "");
+            device.disconnect(true);
 
             Assert.Equal(new[] { "7", "8" }, new[] { first.stringValue, far.stringValue });
             Assert.Equal(new[] { (1, 6, 2), (1, 0, 1), (1, 5, 1) }, slave.requests.Take(3));
