@@ -370,10 +370,10 @@ namespace SMLogger.Classes
             
             int prevAddress = 0;
             List<int> currChunk = new List<int>();
-            foreach (int addr in allAddressesToRead)
+            // A register shared by two parameters is read once, so both stay in one run.
+            foreach (int addr in allAddressesToRead.Distinct())
             {
-                // An empty run takes the first address; duplicate addresses start a new run because
-                // their difference is 0.
+                // An empty run takes the first address.
                 if(currChunk.Count == 0)
                 {
                     currChunk.Add(addr);

@@ -30,18 +30,18 @@ namespace SMLogger.Tests
         }
 
         [Fact]
-        public void RegisterZeroAndAFarRegisterAreReadEachInARunOfItsOwn()
+        public void RegisterZeroAndAFarRegisterSharedByTwoParametersAreReadEachInARunOfItsOwn()
         {
-            slave.registers[1] = new Dictionary<int, int>() { [0] = 7, [5] = 8 };
-            ModBusParameter first = parameter(ModBusParameterValueType.Int, 0), far = parameter(ModBusParameterValueType.Int, 5);
-            ModBusDevice device = addDevice(1, first, far);
+            slave.registers[1] = new Dictionary<int, int>() { [0] = 7, [5] = 0x4049, [6] = 0x0FD0 };
+            ModBusParameter first = parameter(ModBusParameterValueType.Int, 0), far = parameter(ModBusParameterValueType.Int, 5), pi = parameter(ModBusParameterValueType.Float, 5);
+            ModBusDevice device = addDevice(1, first, far, pi);
 
             Assert.True(device.connect());
-            pump(2000, () => far.stringValue != "");
+            pump(2000, () => pi.stringValue != "");
             device.disconnect(true);
 
-            Assert.Equal(new[] { "7", "8" }, new[] { first.stringValue, far.stringValue });
-            Assert.Equal(new[] { (1, 6, 2), (1, 0, 1), (1, 5, 1) }, slave.requests.Take(3));
+            Assert.Equal(new[] { "7", 0x4049.ToString(), 3.14159f.ToString() }, new[] { first.stringValue, far.stringValue, pi.stringValue });
+            Assert.Equal(new[] { (1, 6, 2), (1, 0, 1), (1, 5, 2) }, slave.requests.Take(3));
         }
 
         [Fact]
