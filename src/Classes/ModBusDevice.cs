@@ -439,8 +439,8 @@ namespace SMLogger.Classes
         {
             if (isConnected)
             {               
-                // One file per day: logFileName plus the date, e.g. "log_20240131.csv" style,
-                // written relative to the working directory.
+                // One file per day: logFileName plus the date, e.g. "log_20240131.csv" style, in
+                // the working directory unless logFileName is a full path.
                 string fileName = logFileName + "_" + DateTime.Now.Date.ToString("yyyyMMdd") + ".csv";
                 try
                 {
@@ -478,7 +478,7 @@ namespace SMLogger.Classes
                         data.AppendLine(string.Join(";", csvContentInfo));
 
                         //Добавляем строчку в конец файла
-                        File.AppendAllText(path + "\\" + fileName, data.ToString(), Settings.Instance.getFileEncoding());
+                        File.AppendAllText(Path.Combine(path, fileName), data.ToString(), Settings.Instance.getFileEncoding());
                     }
                 }
                 catch

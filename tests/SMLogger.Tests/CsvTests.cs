@@ -40,5 +40,21 @@ namespace SMLogger.Tests
                 Settings.Instance.FileEncoding = FileDataEncoding.UTF8;
             }
         }
+
+        [Fact]
+        public void ALogFileNameWithAFullPathIsWrittenThere()
+        {
+            slave.registers[1] = new Dictionary<int, int>() { [0] = 42 };
+            ModBusDevice device = addDevice(1, parameter(ModBusParameterValueType.Int, 0));
+            device.logFileName = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "logs")).FullName, "boiler");
+            string file = device.logFileName + "_" + DateTime.Now.ToString("yyyyMMdd") + ".csv";
+
+            Assert.True(device.connect());
+            pump(2000, () => File.Exists(file));
+            device.disconnect(true);
+
+            Assert.True(File.Exists(file));
+            Assert.DoesNotContain(log, line => line.StartsWith("Не удалось записать данные в файл"));
+        }
     }
 }
