@@ -302,6 +302,7 @@ namespace SMLogger.Classes
                 {
                     LastErrorText = "Попытка подключения " + reconnectFailures.ToString() + " из " + maxReadErrors.ToString();
                     connectionStatus = ModBusDeviceConnectionStatuses.AwaitReconnect;
+                    reconnectTimer.Interval = new TimeSpan(0, 0, 0, 0, reconnectInterval);
                     reconnectTimer.Tick -= new EventHandler(reconnectTimer_Tick);
                     reconnectTimer.Tick += new EventHandler(reconnectTimer_Tick);
                     reconnectTimer.Start();

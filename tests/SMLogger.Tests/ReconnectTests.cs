@@ -43,5 +43,20 @@ namespace SMLogger.Tests
             Assert.Equal(ModBusDeviceConnectionStatuses.Disconnected, device.connectionStatus);
             Assert.Equal(requests, slave.requests.Count);
         }
+
+        [Fact]
+        public void AProbeThatFailsAtTheFirstConnectWaitsTheIntervalBeforeTryingAgain()
+        {
+            slave.silent = true;
+            ModBusDevice device = addDevice(1, parameter(ModBusParameterValueType.Int, 0));
+            device.reconnectInterval = 3000;
+
+            Assert.False(device.connect());
+            int requests = slave.requests.Count;
+            pump(2500);
+
+            Assert.Equal(new[] { "Ошибка чтения данных c устройства", "Попытка подключения 1 из 3" }, log);
+            Assert.Equal(requests, slave.requests.Count);
+        }
     }
 }
