@@ -141,10 +141,10 @@ namespace SMLogger.Classes
                 IsSettingsLoading = true;
                 XmlSerializer formatter = new XmlSerializer(typeof(Settings));
                 // Throws if the file is missing; the catch then returns defaults, so a first run
-                // always starts from default values.
-                FileStream fs = new FileStream(FullFileName, FileMode.Open);
-                Settings instance = (Settings)formatter.Deserialize(fs);
-                fs.Close();
+                // always starts from default values. The file is closed even if it fails to parse.
+                Settings instance;
+                using (FileStream fs = new FileStream(FullFileName, FileMode.Open))
+                    instance = (Settings)formatter.Deserialize(fs);
                 IsSettingsLoading = false;
                 return instance;
             }

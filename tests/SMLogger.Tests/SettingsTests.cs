@@ -42,5 +42,21 @@ namespace SMLogger.Tests
 
             Assert.Equal(new[] { "Ошибка записи файла настроек. Проверьте наличие прав доступа!" }, errors);
         }
+
+        [Fact]
+        public void ASettingsFileThatIsNoSettingsIsLeftFreeToBeSavedOver()
+        {
+            File.WriteAllText(Path.Combine(folder, "Settings.xml"), "<Settings>");
+            Assert.False(new Settings().LoadSettings().startDataCollectingOnStart);
+            try
+            {
+                Settings.Instance.startDataCollectingOnStart = true;
+                Assert.Contains("<startDataCollectingOnStart>true</startDataCollectingOnStart>", File.ReadAllText(Path.Combine(folder, "Settings.xml")));
+            }
+            finally
+            {
+                Settings.Instance.startDataCollectingOnStart = false;
+            }
+        }
     }
 }
