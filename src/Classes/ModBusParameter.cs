@@ -26,14 +26,13 @@ namespace SMLogger.Classes
         //Тип значения внедрения (int, float, etc)
         public int readQuantity = 2;
         /// <summary>
-        /// readQuantity is computed from the previous type before the new one is stored, so it lags
-        /// one assignment behind.
+        /// readQuantity follows the type: it is computed once the new type is stored.
         /// </summary>
         public ModBusParameterValueType valueType {
             set
             {
-                readQuantity = getReadQuantity();
                 _valueType = value;
+                readQuantity = getReadQuantity();
             }
             get
             {

@@ -26,7 +26,7 @@ namespace SMLogger.Tests
             ModBusDevice d = Assert.Single(opened);
             Assert.Equal(("Котёл", "COM3", 19200, (byte)7, 2000, 3000, "boiler"), (d.name, d.comPortName, d.boudRate, d.slaveId, d.updateInterval, d.reconnectInterval, d.logFileName));
             ModBusParameter p = Assert.Single(d.parameters);
-            Assert.Equal(("Дата", "ч", 0.5f, 1, "часы", ModBusParameterValueType.DateTime, 22, false, false), (p.name, p.unit, p.koeff, p.round, p.description, p.valueType, p.startAddress, p.displayDashboard, p.writeToFile));
+            Assert.Equal(("Дата", "ч", 0.5f, 1, "часы", ModBusParameterValueType.DateTime, 3, 22, false, false), (p.name, p.unit, p.koeff, p.round, p.description, p.valueType, p.readQuantity, p.startAddress, p.displayDashboard, p.writeToFile));
         }
     }
 }
