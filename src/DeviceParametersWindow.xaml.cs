@@ -117,15 +117,20 @@ namespace SMLogger {
                     XmlSerializer serializer = new XmlSerializer(typeof(List<ModBusParameter>));
                     using (FileStream filestream = new FileStream(dlg.FileName, FileMode.Open))
                     using (XmlReader reader = XmlReader.Create(filestream, new XmlReaderSettings() { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null })) {
-                        // The list is cleared before deserialization runs. If parsing fails, the
-                        // list stays empty, and the catch refreshes the grid to show that.
+                        // The file is read in full before the list is cleared, so a file that fails
+                        // to parse leaves the list as it was, and the catch says so.
+                        List<ModBusParameter> opened = (List<ModBusParameter>)serializer.Deserialize(reader);
                         parameters.Clear();
-                        parameters.AddRange((List<ModBusParameter>)serializer.Deserialize(reader));
+                        parameters.AddRange(opened);
                     }
                     dgParameters.Items.Refresh();
 
                 } catch {
                     dgParameters.Items.Refresh();
+                    MessageBox.Show("Ошибка при открытии списка параметров. Проверьте правильность выбора файла и попробуйте снова",
+                        "Ошибка открытия файла",
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Hand);
                 }
             }
         }

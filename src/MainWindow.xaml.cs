@@ -62,7 +62,7 @@ namespace SMLogger
                     if (Classes.Settings.Instance.startDataCollectingOnStart)
                     {
                         // Auto-start happens only after a file load was attempted; if loading
-                        // failed the device list is left cleared or unchanged, and start will
+                        // failed the device list is left unchanged, and start will
                         // report no connected devices.
                         mnuStartStopCollectData_Click(null, null);
                     }
@@ -118,21 +118,19 @@ namespace SMLogger
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<ModBusDevice>));
-                System.IO.FileStream fileStream = new System.IO.FileStream(filePath, System.IO.FileMode.Open);
+                List<ModBusDevice> devices;
+                using (System.IO.FileStream fileStream = new System.IO.FileStream(filePath, System.IO.FileMode.Open))
+                    devices = serializer.Deserialize(fileStream) as List<ModBusDevice>;
 
-                // The list is cleared before Deserialize, so a file that fails to parse leaves the
-                // device list empty, and the catch only logs.
+                // The file is read in full before the list is cleared, so a file that fails to
+                // parse leaves the device list as it was, and the catch only logs.
                 ModBusDevicesCollection.devices.Clear();
-                ModBusDevicesCollection.devices.AddRange(serializer.Deserialize(fileStream) as List<ModBusDevice>);
+                ModBusDevicesCollection.devices.AddRange(devices);
 
                 dgDevices.Items.Refresh();
 
                 // The file is remembered as the last one only after it was read without error.
                 Settings.Instance.lastFileName = filePath;
-
-                // The stream is closed only on success; if reading throws, it stays open until it
-                // is collected.
-                fileStream.Close();
             }
             catch
             {
@@ -315,10 +313,10 @@ namespace SMLogger
                     ModBusDevicesCollection.devices[i].LastErrorChanged -= deviceErrorChanged;
                     ModBusDevicesCollection.devices[i].LastErrorChanged += deviceErrorChanged;
 
-                    // Int32.Parse throws on an empty box; the input filter only blocks non-digit
-                    // characters, so the text can still be empty or too large for an int.
-                    ModBusDevicesCollection.devices[i].reconnectInterval = Int32.Parse(this.tbxReconnectInterval.Text);
-                    ModBusDevicesCollection.devices[i].maxReadErrors = Int32.Parse(tbxReconnectFailures.Text);
+                    // The input filter only blocks non-digit characters, so a box can still be empty
+                    // or too large for an int; then the value kept in the settings is used.
+                    ModBusDevicesCollection.devices[i].reconnectInterval = Int32.TryParse(this.tbxReconnectInterval.Text, out int reconnectInterval) ? reconnectInterval : Settings.Instance.reconnectionInterval;
+                    ModBusDevicesCollection.devices[i].maxReadErrors = Int32.TryParse(tbxReconnectFailures.Text, out int maxReadErrors) ? maxReadErrors : Settings.Instance.maxReconnectionTimes;
                     if (ModBusDevicesCollection.devices[i].connect())
                     {
                         atleastOneConnected = true;
