@@ -115,8 +115,8 @@ namespace SMLogger.Classes
             currentSerialPort.ReadTimeout = timeout;
             currentSerialPort.WriteTimeout = timeout;
 
-            // The handler is added on every connect, so repeated connects attach it more than once
-            // and each arrival is appended several times.
+            // Remove before add so repeated connects never attach the handler twice.
+            currentSerialPort.DataReceived -= new SerialDataReceivedEventHandler(CurrentSerialPort_DataReceived);
             currentSerialPort.DataReceived += new SerialDataReceivedEventHandler(CurrentSerialPort_DataReceived);
 
             try

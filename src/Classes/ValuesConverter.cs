@@ -16,11 +16,13 @@ namespace SMLogger.Classes
             //Перобразуем каждый регистр переданнго массива в последовательности Little Endian 
             for (int i = 0; i < input.Length; i++)
             {
-                // Negative values are made positive before the ushort cast.
-                if (input[i] < 0)
-                    input[i] = Math.Abs(input[i]);
+                // A negative value is a signed register: adding 65536 keeps its 16 bits, and the
+                // caller's array is left as it is.
+                int register = input[i];
+                if (register < 0)
+                    register += 65536;
 
-                byte[] singleRegister = BitConverter.GetBytes((ushort)input[i]);
+                byte[] singleRegister = BitConverter.GetBytes((ushort)register);
 
                 if (BitConverter.IsLittleEndian)
                 {
