@@ -216,7 +216,6 @@ namespace SMLogger.Classes
                     // effect.
                     PrepareReadSeq();
 
-                    reconnectTimer.Interval = new TimeSpan(0, 0, 0, 0, reconnectInterval);
                     // Only removes the reconnect handler; the timer itself is stopped by the tick
                     // handler after a successful connect.
                     reconnectTimer.Tick -= new EventHandler(reconnectTimer_Tick);
