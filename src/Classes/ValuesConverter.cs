@@ -16,13 +16,9 @@ namespace SMLogger.Classes
             //Перобразуем каждый регистр переданнго массива в последовательности Little Endian 
             for (int i = 0; i < input.Length; i++)
             {
-                // A negative value is a signed register: adding 65536 keeps its 16 bits, and the
+                // A negative value is a signed register; the ushort cast keeps its 16 bits, and the
                 // caller's array is left as it is.
-                int register = input[i];
-                if (register < 0)
-                    register += 65536;
-
-                byte[] singleRegister = BitConverter.GetBytes((ushort)register);
+                byte[] singleRegister = BitConverter.GetBytes((ushort)input[i]);
 
                 if (BitConverter.IsLittleEndian)
                 {
